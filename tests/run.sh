@@ -5,3 +5,4 @@ cd "$(dirname "$0")/.."
 bash build.sh
 mono ~/.nuget/packages/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe \
   tests/bin/Debug/net48/HtmlEditor.Tests.dll -parallel none -noshadow
+bash tests/page/run.sh
