@@ -1975,7 +1975,7 @@ namespace HtmlEditorControl
 								table.cellPadding = ""{tableProp.CellPadding}"";
 								table.cellSpacing = ""{tableProp.CellSpacing}"";
 								table.title = ""{JsUtils.JavaScriptStringEncodeNoXmlEmbed(tableProp.Title,false)}"";
-								table.summary = "" {JsUtils.JavaScriptStringEncodeNoXmlEmbed(tableProp.Summary,false)}""
+								table.summary = ""{JsUtils.JavaScriptStringEncodeNoXmlEmbed(tableProp.Summary,false)}""
 								{width}
 								{caption}";
 
