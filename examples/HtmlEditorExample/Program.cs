@@ -5,7 +5,7 @@ using HtmlEditorControl;
 using MailClient.Common.UI.Controls.CefWebBrowserEx;
 using Xilium.CefGlue;
 
-namespace EditorExample
+namespace HtmlEditorExample
 {
 	static class Program
 	{
@@ -14,7 +14,13 @@ namespace EditorExample
 		{
 			CefRuntime.Initialize(new CefMainArgs(args), new CefSettings(), new CefWebBrowserExApp(), IntPtr.Zero);
 			var form = new Form { Text = "HtmlEditorControl", Width = 800, Height = 600 };
-			form.Controls.Add(new HtmlEditorBrowser { Dock = DockStyle.Fill });
+			var editor = new HtmlEditorBrowser { Dock = DockStyle.Fill };
+			editor.DocumentChange += (sender, e) =>
+			{
+				if (e.ChangeType == CefWebBrowserEx.DocumentChangeType.Loaded)
+					editor.SetInnerHtml("<p>Hello from the <b>HTML editor</b>.</p>");
+			};
+			form.Controls.Add(editor);
 			Application.Run(form);
 		}
 	}
