@@ -117,6 +117,8 @@ namespace HtmlEditor.Tests
 			editor.FormatBold();
 			Assert.Equal("if (typeof(isLoaded) !== 'undefined') { execCommandText('bold', null) }", Last);
 			Assert.Equal(1, raised);
+			editor.InsertLine();
+			Assert.Equal("document.execCommand(\"InsertHorizontalRule\", false, '')", Last);
 		}
 
 		[Theory]

@@ -2909,7 +2909,7 @@ namespace HtmlEditorControl
 		/// </summary>
 		private void execCommand(string command)
 		{
-			string script = "document.execCommand(\"" + command + "\", false, null)";
+			string script = "document.execCommand(\"" + command + "\", false, '')";
 			ExecuteJavaScript(script);
 		}
 

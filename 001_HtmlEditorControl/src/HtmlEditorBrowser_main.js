@@ -181,7 +181,7 @@ function sameCaret()
 function execCommandText(cmd, value)
 {
 	var state = document.queryCommandState(cmd);
-	document.execCommand(cmd, false, value == null ? '' : value);
+	document.execCommand(cmd, false, value);
 	if (selection.rangeCount && selection.isCollapsed && document.queryCommandState(cmd) == state)
 	{
 		if (!sameCaret())
