@@ -9,6 +9,7 @@ using System.Drawing;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using System.Windows.Forms;
 using Xilium.CefGlue;
 using Xunit;
@@ -149,6 +150,33 @@ namespace HtmlEditor.Tests
 		}
 
 		[Fact]
+		public void ImagePropertiesOpenOnUiThread()
+		{
+			Load();
+			Page(new object[] { true, true, 640, 400, 700, 300, "a.png", "" });
+			bool? crossThread = null;
+			using (var timer = new Timer { Interval = 50, Enabled = true })
+			{
+				timer.Tick += (s, e) =>
+				{
+					var dialog = Application.OpenForms.OfType<FormImageProperties>().FirstOrDefault();
+					if (dialog == null)
+						return;
+					timer.Stop();
+					crossThread = dialog.InvokeRequired;
+					dialog.BeginInvoke((MethodInvoker)(() => dialog.AcceptButton.PerformClick()));
+				};
+				// The page's reply comes back on another thread than the control's.
+				var worker = Task.Run(editor.ShowImageProperties);
+				var until = DateTime.Now.AddSeconds(5);
+				while ((!worker.IsCompleted || crossThread == null) && DateTime.Now < until)
+					Application.DoEvents();
+			}
+			Assert.False(crossThread);
+			Assert.Equal("var img = typeof(getImage) != 'undefined' ? getImage() : null; if (img) setImageSize(img, 640, 400, true, true);", Last);
+		}
+
+		[Fact]
 		public void InsertTableTakesCaretAlignment()
 		{
 			Load();
@@ -202,10 +230,10 @@ namespace HtmlEditor.Tests
 		[InlineData(Keys.Control | Keys.Shift | Keys.V, true, false, true, "insertText")]
 		public void ProcessCmdKeyRunsShortcuts(Keys keys, bool shortcuts, bool readOnly, bool handled, string expected)
 		{
-			Load();
-			Clipboard.SetText("t");
 			editor.ShortcutsEnabled = shortcuts;
 			editor.ReadOnly = readOnly;
+			Load();
+			Clipboard.SetText("t");
 			Assert.Equal(handled, editor.Key(keys));
 			Assert.Equal(expected != null, Sent.Any(s => s.Contains(expected ?? "")));
 		}

@@ -125,7 +125,7 @@ namespace HtmlEditorControl
 		public bool ReadOnly
 		{
 			get { return readOnly; }
-			set { readOnly = value; }
+			set { readOnly = value; refreshContentEditable(); }
 		}
 
 		/// <summary>
@@ -944,6 +944,7 @@ namespace HtmlEditorControl
 						SetCaretOnStart();
 						loaded = true;
 						if (beforeLoadTextBuilder != null) WebBrowser.SetSelectedText(beforeLoadTextBuilder.ToString()); //poor man's memoization of pre-load entered text
+						beforeLoadTextBuilder = null;
 					}
 
 					// Pairs with the Suspend in WebBrowser_LoadStarted. Without it, modify events
@@ -2329,18 +2330,21 @@ namespace HtmlEditorControl
 		{
 			GetImageAttributes(imageProp =>
 			{
-				using (var form = new FormImageProperties())
+				BeginInvoke((MethodInvoker)delegate
 				{
-					form.ImageWidth = imageProp.RealSize.Width;
-					form.ImageHeight = imageProp.RealSize.Height;
-					// EnlargeSmaller starts checked when the image is shown larger than its
-					// natural size on either side.
-					form.EnlargeSmaller = imageProp.RealSize.Width > imageProp.OriginalSize.Width || imageProp.RealSize.Height > imageProp.OriginalSize.Height;
-					if (form.ShowDialog(this) == DialogResult.OK)
+					using (var form = new FormImageProperties())
 					{
-						SetImageSize(new Size(form.ImageWidth, form.ImageHeight), form.PreserveProportions, form.EnlargeSmaller);
+						form.ImageWidth = imageProp.RealSize.Width;
+						form.ImageHeight = imageProp.RealSize.Height;
+						// EnlargeSmaller starts checked when the image is shown larger than its
+						// natural size on either side.
+						form.EnlargeSmaller = imageProp.RealSize.Width > imageProp.OriginalSize.Width || imageProp.RealSize.Height > imageProp.OriginalSize.Height;
+						if (form.ShowDialog(this) == DialogResult.OK)
+						{
+							SetImageSize(new Size(form.ImageWidth, form.ImageHeight), form.PreserveProportions, form.EnlargeSmaller);
+						}
 					}
-				}
+				});
 			});
 		}
 
@@ -2787,6 +2791,7 @@ namespace HtmlEditorControl
 					catch (Exception ex)
 					{
 						MessageBox.Show(ex.Message, Resources.htmleditorcontrol_base.ImageError, MessageBoxButtons.OK, MessageBoxIcon.Error);
+						return;
 					}
 				}
 			}
