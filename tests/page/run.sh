@@ -3,7 +3,7 @@
 set -u
 cd "$(dirname "$0")"
 dir=$(mktemp -d)
-src=../../001_HtmlEditorControl/src/HtmlEditorBrowser
+src=../../HtmlEditorControl/src/HtmlEditorBrowser
 {
 	echo "$(cat ${src}_table.js) $(cat ${src}_main.js) $(cat ${src}_image.js) "
 	cat <<'JS'
