@@ -1052,10 +1052,10 @@ namespace HtmlEditorControl
 
 			if (e.Modifiers == (Keys.Shift | Keys.Control) && e.KeyCode == Keys.V)
 			{
-				// 0xA1 is VK_RSHIFT and 0xA3 is VK_RCONTROL. GetKeyState is negative while a key
-				// is down. Plain paste runs unless Right Shift is held without Right Ctrl; that
-				// combination falls through to the Ctrl+Shift direction handling below.
-				if (Win32.GetKeyState(0xA1) >= 0 || Win32.GetKeyState(0xA3) < 0)
+				// GetKeyState is negative while a key is down. Plain paste runs unless Right Shift
+				// is held without Right Ctrl; that combination falls through to the Ctrl+Shift
+				// direction handling below.
+				if (Win32.GetKeyState((int)Keys.RShiftKey) >= 0 || Win32.GetKeyState((int)Keys.RControlKey) < 0)
 				{
 					if (!ShortcutsEnabled)
 					{
@@ -1241,10 +1241,10 @@ namespace HtmlEditorControl
 				}
 			}
 
-			// Ctrl+Shift with Right Shift (0xA1) marks RTL and with Left Shift (0xA0) marks LTR,
+			// Ctrl+Shift with Right Shift marks RTL and with Left Shift marks LTR,
 			// but only when no other key is down. The switch itself happens on key release in
 			// OnKeyUp.
-			if (e.KeyData.HasDisjointModifier() && ((Win32.GetKeyState(0xA1) & 0x8000) == 0x8000))
+			if (e.KeyData.HasDisjointModifier() && ((Win32.GetKeyState((int)Keys.RShiftKey) & 0x8000) == 0x8000))
 			{
 				if (countPressedKeysWithoutCtrlShift() == 0)
 				{
@@ -1252,7 +1252,7 @@ namespace HtmlEditorControl
 					return true;
 				}
 			}
-			else if (e.KeyData.HasDisjointModifier() && ((Win32.GetKeyState(0xA0) & 0x8000) == 0x8000))
+			else if (e.KeyData.HasDisjointModifier() && ((Win32.GetKeyState((int)Keys.LShiftKey) & 0x8000) == 0x8000))
 			{
 				if (countPressedKeysWithoutCtrlShift() == 0)
 				{
@@ -2850,12 +2850,12 @@ namespace HtmlEditorControl
 		{
 			var allKeysDown = new byte[256];
 			Win32.GetKeyboardState(allKeysDown);
-			allKeysDown[16] = 0; // VK_SHIFT
-			allKeysDown[17] = 0; // VK_CONTROL
-			allKeysDown[0xA0] = 0; // VK__LSHIFT
-			allKeysDown[0xA1] = 0; // VK__RSHIFT
-			allKeysDown[0xA2] = 0; // VK_LCONTROl
-			allKeysDown[0xA3] = 0; // VK_RCONTROl
+			allKeysDown[(int)Keys.ShiftKey] = 0;
+			allKeysDown[(int)Keys.ControlKey] = 0;
+			allKeysDown[(int)Keys.LShiftKey] = 0;
+			allKeysDown[(int)Keys.RShiftKey] = 0;
+			allKeysDown[(int)Keys.LControlKey] = 0;
+			allKeysDown[(int)Keys.RControlKey] = 0;
 
 			// Bit 0x80 marks a key that is down. With every Shift and Ctrl entry cleared, 0 means
 			// only those modifiers are held.
