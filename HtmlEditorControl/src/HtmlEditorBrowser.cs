@@ -350,7 +350,7 @@ namespace HtmlEditorControl
 						// Index 7 carries the "image selected" flag from the script. When an image
 						// is selected, every style flag below is forced to false, so the font
 						// dialog and the format painter see plain text for an image.
-						bool allDiff = resultList.GetBool(7);
+						bool imageSelected = resultList.GetBool(7);
 
 						string fontName = resultList.GetString(0) ?? string.Empty;
 						string fontSize = resultList.GetString(1) ?? string.Empty;
@@ -359,16 +359,16 @@ namespace HtmlEditorControl
 						// for that command, when the page defines it. With a state of true and an
 						// even count the result is true; with a state of false and an odd count
 						// the result is also true.
-						bool bold = !allDiff && resultList.GetBool(2);
-						bool italic = !allDiff && resultList.GetBool(3);
-						bool underline = !allDiff && resultList.GetBool(4);
+						bool bold = !imageSelected && resultList.GetBool(2);
+						bool italic = !imageSelected && resultList.GetBool(3);
+						bool underline = !imageSelected && resultList.GetBool(4);
 
 						string fontSizeWithMeasurement = resultList.GetString(5) ?? string.Empty;
 						var fontUnit = GraphicsUnit.Point;
 
-						bool strikeout = !allDiff && resultList.GetBool(8);
-						bool subscript = !allDiff && resultList.GetBool(9);
-						bool superscript = !allDiff && resultList.GetBool(10);
+						bool strikeout = !imageSelected && resultList.GetBool(8);
+						bool subscript = !imageSelected && resultList.GetBool(9);
+						bool superscript = !imageSelected && resultList.GetBool(10);
 
 						// Stays 0 when the computed size is empty, has a unit other than px or pt,
 						// or fails to parse. In that case fontUnit keeps its Point default.
@@ -1904,13 +1904,13 @@ namespace HtmlEditorControl
 		/// <param name="columnCount">Number of columns</param>
 		public void InsertTable(int rowCount, int columnCount)
 		{
-			GetFontAttributes(c =>
+			GetFontAttributes(font =>
 			{
 				HtmlTableProperty props = new HtmlTableProperty(true);
 				props.TableRows = (byte)rowCount;
 				props.TableColumns = (byte)columnCount;
 				HorizontalAlignOption align;
-				switch (c.TextAlignment)
+				switch (font.TextAlignment)
 				{
 					case HtmlTextAlignment.Right:
 						align = HorizontalAlignOption.Right;
@@ -1994,14 +1994,14 @@ namespace HtmlEditorControl
 		/// </summary>
 		public void InsertTablePrompt()
 		{
-			GetFontAttributes(c =>
+			GetFontAttributes(font =>
 			{
 				this.BeginInvoke((MethodInvoker)delegate
 				{
 					using FormTableProperties form = new FormTableProperties();
 					HorizontalAlignOption align;
 
-					switch (c.TextAlignment)
+					switch (font.TextAlignment)
 					{
 						case HtmlTextAlignment.Right:
 							align = HorizontalAlignOption.Right;
@@ -3104,7 +3104,7 @@ namespace HtmlEditorControl
 
 		#region Callbacks
 		public delegate void FontAttributesCallback(HtmlFontProperty font);
-		public delegate void SelectionAttributesCallback(HtmlSelectionProperty font);
+		public delegate void SelectionAttributesCallback(HtmlSelectionProperty selection);
 		public delegate void ImageAttributesCallback(HtmlImageProperty imageProp);
 		public delegate void FontColorCallback(Color textClr, Color backClr);
 		public delegate void StringDelegate(string word);
