@@ -552,7 +552,7 @@ namespace HtmlEditorControl
 
 			// Runs caretRangeFromPoint on CSS coordinates. An existing non-empty selection that
 			// contains the point is kept when preserveSelectionAtPoint is set.
-			EvaluateJavaScript(javascript, message => action(message));
+			EvaluateJavaScript(javascript, action);
 		}
 
 		/// <summary>
@@ -1556,8 +1556,7 @@ namespace HtmlEditorControl
 			{
 				BeginInvoke((MethodInvoker)delegate
 				{
-					string findText = text;
-					using (var form = new FormFindAndReplace(findText, FindReplaceReset, FindNext, FindReplaceOne, FindReplaceAll, replace))
+					using (var form = new FormFindAndReplace(text, FindReplaceReset, FindNext, FindReplaceOne, FindReplaceAll, replace))
 					{
 						form.ShowDialog(this);
 					}
@@ -2170,8 +2169,7 @@ namespace HtmlEditorControl
 						{
 							using (FormEnterHref form = new FormEnterHref(hrefText, hrefLink))
 							{
-								DialogResult result2 = form.ShowDialog(this);
-								if (result2 == DialogResult.Yes)
+								if (form.ShowDialog(this) == DialogResult.Yes)
 								{
 									hrefLink = form.HrefLink;
 									hrefText = form.HrefText;
@@ -2288,9 +2286,7 @@ namespace HtmlEditorControl
 						{
 							form.HrefLink = imageHref;
 							form.AltText = imageAlt;
-							var result2 = form.ShowDialog(this);
-
-							if (result2 == DialogResult.Yes)
+							if (form.ShowDialog(this) == DialogResult.Yes)
 							{
 								if (!imageSelected)
 								{
